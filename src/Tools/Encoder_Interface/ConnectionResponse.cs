@@ -1,0 +1,9 @@
+namespace Magnetic_Encoder_Programmer
+{
+    public enum ConnectionResponse
+    {
+        ConnectedOK,
+        ConnectedNoResponse,
+        NoConnection
+    }
+}

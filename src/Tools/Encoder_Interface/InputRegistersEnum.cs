@@ -1,0 +1,41 @@
+namespace Magnetic_Encoder_Programmer
+{
+    public enum InputRegistersEnum
+    {
+        DeviceType,
+        HardwareVersion,
+        FirmwareVersion,
+        SystemState,
+        DeviceIDLow,
+        DeviceIDHigh,
+        AbsolutePositionCount = 12,
+        AbsolutePositionDegree,
+        RelativePosition,
+        RelativePositionDegree,
+        TachoOutputHz = 21,
+        TachoOutputRPMLow,
+        TachoOutputRPMHigh,
+        RotationDirection,
+        CurrentMultiTurnPercentage = 29,
+        CurrentDeltaLow,
+        CurrentDeltaHigh,
+        CurrentTurns,
+        CurrentTurnProgress,
+        CurrentMultiTurnFullScale,
+        HallEffect1 = 39,
+        HallEffect2,
+        InternalTemperature,
+        MagnetDetect = 47,
+        MagnetStatus,
+        TachoStatus,
+        ManufacturerInfo,
+        HeartbeatCounter,
+        I2CState,
+        RS485State,
+        I2CErrorCount,
+        RS485ErrorCount,
+        I2CLastError,
+        I2CLastErrorID,
+        I2CTimeSinceLastSuccess
+    }
+}
