@@ -1,4 +1,3 @@
-using Syncfusion.UI.Xaml.Gauges;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
