@@ -202,9 +202,9 @@ namespace Magnetic_Encoder_Programmer
                 return;
             }
 
-            if (Convert.ToUInt16(slaveAddress.Text) < 1)
+            if (outNum < 1)
                 this.slaveAddress.Text = "1";
-            else if (Convert.ToUInt16(slaveAddress.Text) > 247)
+            else if (outNum > 247)
                 this.slaveAddress.Text = "247";
         }
         #endregion

@@ -7,6 +7,7 @@ namespace Magnetic_Encoder_Programmer
     {
         public string PortName;
         public int SlaveID;
+        public string AccessPassword = "BBBB";
 
         public void Save()
         {

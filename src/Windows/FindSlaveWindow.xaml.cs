@@ -24,7 +24,7 @@ namespace Magnetic_Encoder_Programmer
             BtnConnectToSlave.IsEnabled = false;
         }
 
-        private void BtnFindSlave_Click(object sender, RoutedEventArgs e)
+        private async void BtnFindSlave_Click(object sender, RoutedEventArgs e)
         {
             int index;
             int found = 0;
@@ -58,7 +58,7 @@ namespace Magnetic_Encoder_Programmer
                                 SlaveIDs.Add((byte)index);
                             }
 
-                            System.Threading.Thread.Sleep(200);
+                            await System.Threading.Tasks.Task.Delay(200);
 
                             if (bStopSearch == true)
                             {

@@ -6,7 +6,7 @@ namespace Magnetic_Encoder_Programmer
 {
     public partial class passwordWindow: Window
     {
-        private string Password = "BBBB";
+        private string Password = MySettings.Read().AccessPassword;
         private bool bOK = false;
 
         public passwordWindow()

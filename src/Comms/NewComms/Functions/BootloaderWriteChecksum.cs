@@ -27,6 +27,7 @@ namespace Magnetic_Encoder_Programmer.Comms.Functions
         /// </summary>
         internal override byte[] GeneratePayload()
         {
+            BytesRead = 0;
             ChecksumValue = 0;
             bWriteSuccess = false;
             bChecksumSuccess = false;
