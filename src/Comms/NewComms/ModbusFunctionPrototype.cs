@@ -35,7 +35,7 @@ namespace Magnetic_Encoder_Programmer.Comms
             WaitingForChecksum1 = 4,                // In this state, the Modbus function prototype is waiting for the first checksum byte to be received
             WaitingForChecksum2 = 5                 // In this state, the Modbus function prototype is waiting for the second (and last) checksum byte to be received
         }
-        ModbusFunctionPrototype.ReceiveState MyReceiveState;
+        ReceiveState MyReceiveState;
 
         /// <summary>
         /// Base class constructor. Accepts a serial port object and the device int ID number 

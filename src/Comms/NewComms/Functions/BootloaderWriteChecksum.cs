@@ -41,7 +41,7 @@ namespace Magnetic_Encoder_Programmer.Comms.Functions
         internal override bool ReceiveData(byte NewByte)
         {
             if (BytesRead == 0) ChecksumValue = (ushort)(NewByte << 8);
-            else if (BytesRead == 1) ChecksumValue += (ushort)(NewByte);
+            else if (BytesRead == 1) ChecksumValue += NewByte;
             else if (BytesRead == 2)
             {
                 if (NewByte != 0) bChecksumSuccess = true;

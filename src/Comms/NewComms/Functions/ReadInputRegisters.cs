@@ -61,7 +61,7 @@ namespace Magnetic_Encoder_Programmer.Comms.Functions
         /// </summary>
         internal override bool ReceiveData(byte NewByte)
         {
-            if (BytesRead == 0) MaxBytes = (int)NewByte; 
+            if (BytesRead == 0) MaxBytes = NewByte; 
             else
             {
                 if (bUpperByte == true)
