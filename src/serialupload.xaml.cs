@@ -161,9 +161,9 @@ namespace Magnetic_Encoder_Programmer
             }
         }
 
-        private bool TextBoxTextAllowed(string Text2)
+        private bool TextBoxTextAllowed(string Text)
         {
-            return Array.TrueForAll<Char>(Text2.ToCharArray(),
+            return Array.TrueForAll<Char>(Text.ToCharArray(),
                 delegate(Char c) { return Char.IsNumber(c); });      
         }
 

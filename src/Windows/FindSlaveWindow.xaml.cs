@@ -37,7 +37,7 @@ namespace Magnetic_Encoder_Programmer
 
                 LBSlaveList.Items.Clear();
                 SlaveIDs.Clear();
-                ushort[] IE_Data = new ushort[2];
+                ushort[] SerialNumberData = new ushort[2];
 
                 if (mainWindow.CommsRTU != null)
                 {
@@ -49,11 +49,11 @@ namespace Magnetic_Encoder_Programmer
                             TxtFindSlaveInfo.Text = "Checking ID " + index + " of 247";
 
                             mainWindow.CommsRTU.SetDeviceID((byte)index);
-                            if (mainWindow.CommsRTU.ReadHoldingRegisters(5, 2, out IE_Data) == true)
+                            if (mainWindow.CommsRTU.ReadHoldingRegisters(5, 2, out SerialNumberData) == true)
                             {
                                 found++;
-                                uint SerialNumber = IE_Data[1];
-                                SerialNumber = (SerialNumber << 16) + IE_Data[0];
+                                uint SerialNumber = SerialNumberData[1];
+                                SerialNumber = (SerialNumber << 16) + SerialNumberData[0];
                                 LBSlaveList.Items.Add("Slave ID: " + index + " - SN: " + SerialNumber);
                                 SlaveIDs.Add((byte)index);
                             }

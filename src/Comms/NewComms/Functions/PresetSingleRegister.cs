@@ -15,7 +15,7 @@ namespace Magnetic_Encoder_Programmer.Comms.Functions
         private const int MaxBytes = 4;
         private int BytesRead;
 
-        private ushort ReturnedCoilAddress;
+        private ushort ReturnedRegAddress;
         private ushort ReturnedDataValue;
 
         public PresetSingleRegister(SerialPort MySerialPort, byte ID) : base(MySerialPort, ID)
@@ -45,9 +45,9 @@ namespace Magnetic_Encoder_Programmer.Comms.Functions
 
             switch (BytesRead)
             {
-                case 1: ReturnedCoilAddress = (ushort)(NewByte << 8);
+                case 1: ReturnedRegAddress = (ushort)(NewByte << 8);
                     break;
-                case 2: ReturnedCoilAddress += NewByte;
+                case 2: ReturnedRegAddress += NewByte;
                     break;
                 case 3: ReturnedDataValue = (ushort)(NewByte << 8);
                     break;
